@@ -34,7 +34,7 @@ http {
 CONF
 fastcgi-mono-server4 /applications=/:$site /socket=tcp:127.0.0.1:$((PORT + 1)) & mono=$!
 nginx -e $run/error.log -c $run/nginx.conf & web=$!
-trap 'kill $mono $web; rm -rf $run' EXIT
+trap 'kill $mono $web; wait; rm -rf $run' EXIT
 trap exit INT TERM
 echo "http://127.0.0.1:$PORT/sysDataTransfer.aspx"
 wait

@@ -29,7 +29,6 @@ CREATE TEMP VIEW sysindexkeys AS SELECT tab AS id, colid, pk AS keyno FROM cols 
 CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, NULL AS objtype, NULL AS objname WHERE 0;";
 
         readonly SqliteConnection inner = new SqliteConnection();
-        System.Transactions.Transaction enlisted;
 
         public override string ConnectionString { get { return inner.ConnectionString; } set { inner.ConnectionString = value; } }
         public override string Database { get { return inner.Database; } }
@@ -38,19 +37,11 @@ CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, 
         public override ConnectionState State { get { return inner.State; } }
         public override void ChangeDatabase(string databaseName) { inner.ChangeDatabase(databaseName); }
 
-        // Mono.Data.Sqlite fails to commit a TransactionScope whose connection was closed first,
-        // so an enlisted connection stays open until its transaction ends
-        public override void Close()
-        {
-            if (enlisted != null) enlisted.TransactionCompleted += delegate { inner.Close(); };
-            else inner.Close();
-            enlisted = null;
-        }
+        public override void Close() { inner.Close(); }
 
         public override void Open()
         {
             inner.Open();
-            enlisted = System.Transactions.Transaction.Current;
             using (SqliteCommand cmd = inner.CreateCommand())
             {
                 cmd.CommandText = Catalog;
@@ -61,6 +52,8 @@ CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, 
         protected override DbTransaction BeginDbTransaction(IsolationLevel level) { return inner.BeginTransaction(level); }
         protected override DbCommand CreateDbCommand() { return new StandInCommand(inner.CreateCommand(), this); }
 
+        // Close, not Dispose: Mono.Data.Sqlite's Dispose breaks the commit of a TransactionScope
+        // that the connection is enlisted in
         protected override void Dispose(bool disposing)
         {
             if (disposing) Close();
