@@ -36,7 +36,6 @@ CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, 
         public override string ServerVersion { get { return inner.ServerVersion; } }
         public override ConnectionState State { get { return inner.State; } }
         public override void ChangeDatabase(string databaseName) { inner.ChangeDatabase(databaseName); }
-
         public override void Close() { inner.Close(); }
 
         public override void Open()
