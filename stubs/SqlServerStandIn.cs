@@ -19,10 +19,10 @@ namespace SqlServerStandIn
         // SQL Server's catalog, as far as the page reads it; pragma_table_info's columns pass
         // through as expressions, since the reader cannot look up their origin
         const string Catalog = @"
-CREATE TEMP VIEW cols AS SELECT m.name AS tab, c.name || '' AS col, c.cid + 1 AS colid,
-    lower(c.type) AS type, c.""notnull"" + 0 AS nn, c.pk + 0 AS pk
-    FROM main.sqlite_master m, pragma_table_info(m.name) c WHERE m.type = 'table';
 CREATE TEMP VIEW sysobjects AS SELECT name AS id, name, 'U' AS xtype FROM main.sqlite_master WHERE type = 'table';
+CREATE TEMP VIEW cols AS SELECT o.name AS tab, c.name || '' AS col, c.cid + 1 AS colid,
+    lower(c.type) AS type, c.""notnull"" + 0 AS nn, c.pk + 0 AS pk
+    FROM sysobjects o, pragma_table_info(o.name) c;
 CREATE TEMP VIEW syscolumns AS SELECT tab AS id, col AS name, colid, tab || '.' || col AS xtype, 1 - nn AS isnullable FROM cols;
 CREATE TEMP VIEW systypes AS SELECT tab || '.' || col AS xusertype, type AS name FROM cols;
 CREATE TEMP VIEW sysindexkeys AS SELECT tab AS id, colid, pk AS keyno FROM cols WHERE pk > 0;
@@ -65,7 +65,7 @@ CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, 
         // T-SQL → SQLite
         static readonly string[,] Map = {
             { @"\bisnull\(", "ifnull(" },
-            { @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT name AS TABLE_NAME FROM main.sqlite_master WHERE type = 'table')" },
+            { @"\bINFORMATION_SCHEMA\.TABLES\b", "(SELECT name AS TABLE_NAME FROM sysobjects)" },
             { @"\bfn_listextendedproperty\([^)]*\)", "fn_listextendedproperty" },
             { @"\bconvert\(\w+(\(\d+\))?,", "(" },
             { @"\bCollate \w+_CI_AS\b", "COLLATE NOCASE" },
