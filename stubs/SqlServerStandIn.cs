@@ -1,9 +1,11 @@
 // Stand-in for SQL Server, which these machines can't have: an ADO.NET provider over SQLite
 // (Mono.Data.Sqlite) that reads the page's T-SQL as it is, mapping what SQLite lacks.
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
+using Transaction = System.Transactions.Transaction;
 
 namespace SqlServerStandIn
 {
@@ -28,7 +30,12 @@ CREATE TEMP VIEW systypes AS SELECT tab || '.' || col AS xusertype, type AS name
 CREATE TEMP VIEW sysindexkeys AS SELECT tab AS id, colid, pk AS keyno FROM cols WHERE pk > 0;
 CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, NULL AS objtype, NULL AS objname WHERE 0;";
 
-        readonly SqliteConnection inner = new SqliteConnection();
+        // Connections opened in one TransactionScope share one SQLite connection, as SQL Server's
+        // pool hands the enlisted one back; a second SQLite connection would wait on its lock
+        static readonly Dictionary<Transaction, SqliteConnection> Enlisted = new Dictionary<Transaction, SqliteConnection>();
+
+        SqliteConnection inner = new SqliteConnection();
+        Transaction transaction;
 
         public override string ConnectionString { get { return inner.ConnectionString; } set { inner.ConnectionString = value; } }
         public override string Database { get { return inner.Database; } }
@@ -36,16 +43,29 @@ CREATE TEMP VIEW fn_listextendedproperty AS SELECT NULL AS value, NULL AS name, 
         public override string ServerVersion { get { return inner.ServerVersion; } }
         public override ConnectionState State { get { return inner.State; } }
         public override void ChangeDatabase(string databaseName) { inner.ChangeDatabase(databaseName); }
-        public override void Close() { inner.Close(); }
+        public override void Close() { if (transaction == null) inner.Close(); }
 
         public override void Open()
         {
+            transaction = Transaction.Current;
+            if (transaction != null)
+                lock (Enlisted)
+                    if (Enlisted.ContainsKey(transaction)) { inner = Enlisted[transaction]; return; }
             inner.Open();
             using (SqliteCommand cmd = inner.CreateCommand())
             {
                 cmd.CommandText = Catalog;
                 cmd.ExecuteNonQuery();
             }
+            if (transaction == null) return;
+            lock (Enlisted) Enlisted[transaction] = inner;
+            SqliteConnection kept = inner;
+            Transaction enlisted = transaction;
+            transaction.TransactionCompleted += delegate
+            {
+                lock (Enlisted) Enlisted.Remove(enlisted);
+                kept.Close();
+            };
         }
 
         protected override DbTransaction BeginDbTransaction(IsolationLevel level) { return inner.BeginTransaction(level); }
