@@ -169,7 +169,7 @@ ORDER BY a.colid";
                         else
                              if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) field4 += "@ModifyDTime";
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString().Contains(tsfYearField)) field4 += "@syear";
+                             if (DT2.Rows[i]["FieldName"].ToString() == tsfYearField) field4 += "@syear";
                         else
                             field4 += DT2.Rows[i]["FieldName"].ToString();
 

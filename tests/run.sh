@@ -49,9 +49,9 @@ test_transfer() {
     post txt_syear=114 txt_dyear=115 "$(box acBudget chkSelect)=on" "$(box acHoliday chkSelect)=on"
     is "$(label acBudget)" "115年已成功結轉2筆！"
     is "$(label acHoliday)" "115年已成功結轉2筆！"
-    is "$(sql "SELECT bgItem, bgAmount, CreateUser, CreateDTime, ModifyUser, ModifyDTime > '2025-03-01 10:00:00'
+    is "$(sql "SELECT bgItem, bgAmount, bgYearNote, CreateUser, CreateDTime, ModifyUser, ModifyDTime > '2025-03-01 10:00:00'
                FROM acBudget WHERE bgYear = '115' ORDER BY bgItem")" \
-       "$(printf '人事費|500000|系統自動轉製|%s-01-01 00:00:00||1\n業務費|120000|系統自動轉製|%s-01-01 00:00:00||1' $(date +%Y) $(date +%Y))"
+       "$(printf '人事費|500000|含加班費|系統自動轉製|%s-01-01 00:00:00||1\n業務費|120000||系統自動轉製|%s-01-01 00:00:00||1' $(date +%Y) $(date +%Y))"
     is "$(sql "SELECT hdDate || hdName FROM acHoliday WHERE hdYear = '115' ORDER BY hdDate")" "$(printf '0101元旦\n1010國慶日')"
     is "$(sql "SELECT count(*) FROM acBudget WHERE bgYear = '114' AND CreateUser = 'amy'")" 2
     is "$(sql "SELECT count(*) FROM acHoliday WHERE hdYear = '114'")" 3
@@ -76,7 +76,7 @@ test_refusals() {
 
 # overwrite deletes the earlier transfer's rows (acBudget) or the rows matching the filter (acHoliday)
 test_overwrite() {
-    sql "INSERT INTO acBudget VALUES ('115', '設備費', 1, 'bob', NULL, NULL, NULL);
+    sql "INSERT INTO acBudget VALUES ('115', '設備費', 1, NULL, 'bob', NULL, NULL, NULL);
          INSERT INTO acHoliday VALUES ('115', '0404', '兒童節', 'F'), ('115', '0505', '補假', 'M');
          UPDATE acBudget SET bgAmount = 510000 WHERE bgYear = '114' AND bgItem = '人事費'"
     open
