@@ -195,41 +195,41 @@ ORDER BY a.colid";
                     Params.Add(new Parameter("@sourceYear", System.Data.DbType.String, syear));
                 }
 
-                //若目的年度已有資料，刪除
-                if (iscover & ID3)
-                {
-                    String SQL4 = "DELETE FROM " + tsfTableName + Environment.NewLine +
-                    "WHERE 1=1" + Environment.NewLine +
-                    "      AND " + tsfYearField + "=@destYear" + Environment.NewLine +
-                    "     " + tsbWhereSQL + Environment.NewLine;      
-                    // When a Create* varchar column was found, only rows stamped '系統自動轉製' by
-                    // earlier transfers are deleted; rows entered by hand in the target year are
-                    // kept. With no such column, every target-year row matching the filter is
-                    // deleted.
-                    if(ISflag) SQL4 += "     AND " + CreateUserField + "='系統自動轉製'";
-                    DataBaseExt.SelectQueryData(SQL4, new SqlParameter("@destYear", (object)dyear ?? DBNull.Value));
-                }
-
                 //結轉資料
                 if (ID3)
                 {
                     using (System.Transactions.TransactionScope TranSope = new System.Transactions.TransactionScope())
                     {
+                        //若目的年度已有資料，刪除；結轉失敗時一併還原
+                        if (iscover & ID3)
+                        {
+                            String SQL4 = "DELETE FROM " + tsfTableName + Environment.NewLine +
+                            "WHERE 1=1" + Environment.NewLine +
+                            "      AND " + tsfYearField + "=@destYear" + Environment.NewLine +
+                            "     " + tsbWhereSQL + Environment.NewLine;      
+                            // When a Create* varchar column was found, only rows stamped '系統自動轉製' by
+                            // earlier transfers are deleted; rows entered by hand in the target year are
+                            // kept. With no such column, every target-year row matching the filter is
+                            // deleted.
+                            if(ISflag) SQL4 += "     AND " + CreateUserField + "='系統自動轉製'";
+                            DataBaseExt.SelectQueryData(SQL4, new SqlParameter("@destYear", (object)dyear ?? DBNull.Value));
+                        }
+
                         //執行結轉SQL語句
                         try
                         {
                             int count = DBManager.SqlExecute(SQL3, Params);
                             doString = dyear + "年已成功結轉" + count + "筆！";
+
+                            //資料提交至資料庫
+                            TranSope.Complete();
                         }
                         catch (Exception ex)
                         {
-                            // A failed insert appends the exception text to the message;
-                            // Complete() is still called afterwards.
+                            // A failed insert appends the exception text to the message and
+                            // rolls back the delete above.
                             doString += ex ;
                         }
-
-                        //資料提交至資料庫
-                        TranSope.Complete();
                     }
                 }
             }

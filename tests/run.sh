@@ -87,6 +87,13 @@ test_overwrite() {
     is "$(sql "SELECT bgItem || bgAmount || CreateUser FROM acBudget WHERE bgYear = '115' ORDER BY bgItem")" \
        "$(printf '人事費510000系統自動轉製\n業務費120000系統自動轉製\n設備費1bob')"
     is "$(sql "SELECT hdDate FROM acHoliday WHERE hdYear = '115' ORDER BY hdDate")" "$(printf '0101\n0505\n1010')"
+    # the source year has an item entered by hand in the destination year too: the insert fails
+    # and the deleted rows come back
+    sql "INSERT INTO acBudget (bgYear, bgItem) VALUES ('114', '設備費')"
+    open
+    post txt_syear=114 txt_dyear=115 "$(box acBudget chkSelect)=on" "$(box acBudget chkOver)=on"
+    lacks "成功結轉"
+    is "$(sql "SELECT count(*) FROM acBudget WHERE bgYear = '115'")" 3
 }
 
 passed=0 failed=0
