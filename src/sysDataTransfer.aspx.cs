@@ -51,10 +51,10 @@ namespace sysDataTransfer
                         bool iscover = chkOver.Checked;
                         String TableName = GridView1.DataKeys[gr.RowIndex].Value.ToString();
                         String SQL = @"SELECT TABLE_NAME FROM INFORMATION_SCHEMA.TABLES
-                           WHERE TABLE_NAME NOT LIKE '%_Log' AND TABLE_NAME NOT LIKE '%_Inc'";
+                           WHERE TABLE_NAME NOT LIKE '%\_Log' ESCAPE '\' AND TABLE_NAME NOT LIKE '%\_Inc' ESCAPE '\'";
                         // The key of the grid row is checked against INFORMATION_SCHEMA, skipping
                         // names ending in _Log or _Inc, so only an existing base table name
-                        // reaches saveData. In LIKE, '_' matches any single character.
+                        // reaches saveData. The '_' is escaped, as in LIKE it matches any character.
                         if (!string.IsNullOrWhiteSpace(TableName)) SQL += "AND TABLE_NAME = @tableName ";
                         DataTable DT1 = DataBaseExt.SelectQueryData(SQL, new SqlParameter("@tableName", TableName ?? string.Empty));                        
 
