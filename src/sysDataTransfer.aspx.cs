@@ -77,8 +77,8 @@ namespace sysDataTransfer
         /// </summary>
         public string saveData(string syear,string dyear,bool iscover,string tsfTableName)
         {            
-            bool ID3 = true;
-            bool ISflag = false;
+            bool canTransfer = true;
+            bool hasCreateUserField = false;
             string SQL3 = "";
             string doString = "";
             string field3 = "  ", field4 = "";
@@ -129,12 +129,12 @@ ORDER BY a.colid";
                     if (DT3.Rows.Count > 0)
                     {
                         doString = dyear + "年已有資料！";
-                        ID3 = false;
+                        canTransfer = false;
                     }
                 }
 
                 //資料結轉
-                if (ID3)
+                if (canTransfer)
                 {
                     //拼接SQL語法
                     doString = "";                    
@@ -159,7 +159,7 @@ ORDER BY a.colid";
                         if (DT2.Rows[i]["FieldName"].ToString().Contains("Create") && DT2.Rows[i]["TypeName"].ToString().Contains("varchar"))
                         {
                             field4 += "@CreateUser";
-                            ISflag = true;
+                            hasCreateUserField = true;
                             CreateUserField = DT2.Rows[i]["FieldName"].ToString();
                         }
                         else
@@ -196,12 +196,12 @@ ORDER BY a.colid";
                 }
 
                 //結轉資料
-                if (ID3)
+                if (canTransfer)
                 {
-                    using (System.Transactions.TransactionScope TranSope = new System.Transactions.TransactionScope())
+                    using (System.Transactions.TransactionScope tranScope = new System.Transactions.TransactionScope())
                     {
                         //若目的年度已有資料，刪除；結轉失敗時一併還原
-                        if (iscover & ID3)
+                        if (iscover & canTransfer)
                         {
                             String SQL4 = "DELETE FROM " + tsfTableName + Environment.NewLine +
                             "WHERE 1=1" + Environment.NewLine +
@@ -211,7 +211,7 @@ ORDER BY a.colid";
                             // earlier transfers are deleted; rows entered by hand in the target year are
                             // kept. With no such column, every target-year row matching the filter is
                             // deleted.
-                            if(ISflag) SQL4 += "     AND " + CreateUserField + "='系統自動轉製'";
+                            if(hasCreateUserField) SQL4 += "     AND " + CreateUserField + "='系統自動轉製'";
                             DataBaseExt.SelectQueryData(SQL4, new SqlParameter("@destYear", (object)dyear ?? DBNull.Value));
                         }
 
@@ -222,7 +222,7 @@ ORDER BY a.colid";
                             doString = dyear + "年已成功結轉" + count + "筆！";
 
                             //資料提交至資料庫
-                            TranSope.Complete();
+                            tranScope.Complete();
                         }
                         catch (Exception ex)
                         {
