@@ -81,7 +81,7 @@ namespace sysDataTransfer
             bool hasCreateUserField = false;
             string SQL3 = "";
             string doString = "";
-            string field3 = "  ", field4 = "";
+            string fieldList = "  ", valueList = "";
             string CreateUserField = "",tsfYearField ="",tsbWhereSQL ="";
             DataTable DT3 = new DataTable();
             List<Parameter> Params = new List<Parameter>();
@@ -143,12 +143,12 @@ ORDER BY a.colid";
 
                     for (int i = 0; i < DT2.Rows.Count; i++)
                     {
-                        // field3 starts as two spaces, so Trim() treats it as empty until the
+                        // fieldList starts as two spaces, so Trim() treats it as empty until the
                         // first column name is added; no comma is written before the first column.
-                        if (field3.Trim().Length > 0)
+                        if (fieldList.Trim().Length > 0)
                         {
-                            field3 += ",";
-                            field4 += ",";
+                            fieldList += ",";
+                            valueList += ",";
                         }
 
                         // Each column gets one value expression, in the same order as its column
@@ -158,27 +158,27 @@ ORDER BY a.colid";
                         // and "Modify" takes the Create branch first.
                         if (DT2.Rows[i]["FieldName"].ToString().Contains("Create") && DT2.Rows[i]["TypeName"].ToString().Contains("varchar"))
                         {
-                            field4 += "@CreateUser";
+                            valueList += "@CreateUser";
                             hasCreateUserField = true;
                             CreateUserField = DT2.Rows[i]["FieldName"].ToString();
                         }
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Create") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) field4 += "@CreateDTime";
+                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Create") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) valueList += "@CreateDTime";
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("varchar")) field4 += "@ModifyUser";
+                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("varchar")) valueList += "@ModifyUser";
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) field4 += "@ModifyDTime";
+                             if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) valueList += "@ModifyDTime";
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString() == tsfYearField) field4 += "@syear";
+                             if (DT2.Rows[i]["FieldName"].ToString() == tsfYearField) valueList += "@syear";
                         else
-                            field4 += DT2.Rows[i]["FieldName"].ToString();
+                            valueList += DT2.Rows[i]["FieldName"].ToString();
 
-                        field3 += DT2.Rows[i]["FieldName"].ToString();
+                        fieldList += DT2.Rows[i]["FieldName"].ToString();
                     }
 
-                    SQL3 += field3 + Environment.NewLine +
+                    SQL3 += fieldList + Environment.NewLine +
                     ") " + Environment.NewLine +
-                    "SELECT " + field4 + Environment.NewLine +
+                    "SELECT " + valueList + Environment.NewLine +
                     "FROM " + tsfTableName + Environment.NewLine +
                     "WHERE 1=1" + Environment.NewLine +
                     "     AND " + tsfYearField + "=@sourceYear" + Environment.NewLine +
