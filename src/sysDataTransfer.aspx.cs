@@ -153,7 +153,7 @@ ORDER BY a.colid";
 
                         // Each column gets one value expression, in the same order as its column
                         // list entry: Create/Modify varchar columns get the user parameters,
-                        // datetime ones the timestamps, the year column gets @syear, and any other
+                        // datetime ones the timestamps, the year column gets @destYear, and any other
                         // column copies itself from the source row. A name holding both "Create"
                         // and "Modify" takes the Create branch first.
                         if (DT2.Rows[i]["FieldName"].ToString().Contains("Create") && DT2.Rows[i]["TypeName"].ToString().Contains("varchar"))
@@ -169,7 +169,7 @@ ORDER BY a.colid";
                         else
                              if (DT2.Rows[i]["FieldName"].ToString().Contains("Modify") && DT2.Rows[i]["TypeName"].ToString().Contains("datetime")) valueList += "@ModifyDTime";
                         else
-                             if (DT2.Rows[i]["FieldName"].ToString() == tsfYearField) valueList += "@syear";
+                             if (DT2.Rows[i]["FieldName"].ToString() == tsfYearField) valueList += "@destYear";
                         else
                             valueList += DT2.Rows[i]["FieldName"].ToString();
 
@@ -183,9 +183,7 @@ ORDER BY a.colid";
                     "WHERE 1=1" + Environment.NewLine +
                     "     AND " + tsfYearField + "=@sourceYear" + Environment.NewLine +
                     "     " + tsbWhereSQL + Environment.NewLine ;
-                    // @syear carries the target year, dyear, because it becomes the new rows' year
-                    // value; the source rows are chosen by @sourceYear.
-                    Params.Add(new Parameter("@syear", System.Data.DbType.String, dyear));
+                    Params.Add(new Parameter("@destYear", System.Data.DbType.String, dyear));
                     Params.Add(new Parameter("@CreateUser", System.Data.DbType.String, "系統自動轉製"));
                     Params.Add(new Parameter("@ModifyUser", System.Data.DbType.String, Session["default_UserName"]));
                     // Creation time is derived from the session's default year rather than the
