@@ -19,9 +19,7 @@ namespace sysDataTransfer
                 string SQL;
                 SQL = @"SELECT * FROM sysDataTransfer where isnull(tsfStopFlag,'0')<>'1'";                
                 string tableName = Request.QueryString["tableName"];
-                // The filter is appended right after the quoted '1' with no space, e.g.
-                // ...<>'1'AND tsfTableID = @tableName.
-                if (!string.IsNullOrWhiteSpace(tableName)) SQL += "AND tsfTableID = @tableName";
+                if (!string.IsNullOrWhiteSpace(tableName)) SQL += " AND tsfTableID = @tableName";
                 DataTable DT = DataBaseExt.SelectQueryData(SQL, new SqlParameter("@tableName", tableName ?? string.Empty));
                 GridView1.DataSource = DT;
                 GridView1.DataBind();
@@ -55,7 +53,7 @@ namespace sysDataTransfer
                         // The key of the grid row is checked against INFORMATION_SCHEMA, skipping
                         // names ending in _Log or _Inc, so only an existing base table name
                         // reaches saveData. The '_' is escaped, as in LIKE it matches any character.
-                        if (!string.IsNullOrWhiteSpace(TableName)) SQL += "AND TABLE_NAME = @tableName ";
+                        if (!string.IsNullOrWhiteSpace(TableName)) SQL += " AND TABLE_NAME = @tableName ";
                         DataTable DT1 = DataBaseExt.SelectQueryData(SQL, new SqlParameter("@tableName", TableName ?? string.Empty));                        
 
                         for (int i = 0; i < DT1.Rows.Count; i ++)
