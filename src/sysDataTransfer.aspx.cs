@@ -197,7 +197,7 @@ ORDER BY a.colid";
                     using (System.Transactions.TransactionScope tranScope = new System.Transactions.TransactionScope())
                     {
                         //若目的年度已有資料，刪除；結轉失敗時一併還原
-                        if (iscover & canTransfer)
+                        if (iscover)
                         {
                             String SQL4 = "DELETE FROM " + tsfTableName + Environment.NewLine +
                             "WHERE 1=1" + Environment.NewLine +
